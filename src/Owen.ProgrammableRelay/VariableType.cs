@@ -1,0 +1,12 @@
+namespace Owen.ProgrammableRelay
+{
+	/// <summary>
+	/// Тип значения переменной ПР
+	/// </summary>
+	public enum VariableType
+	{
+		Bool,
+		Int,
+		Real,
+	}
+}
