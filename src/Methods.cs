@@ -150,28 +150,28 @@ namespace Simulator
 		static void MultiPush(ProgramCode program, object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			for (var i = 0; i < (int)args[0]; i++)
 				program.Stack.PushValue(NullBytes);
 		}
 		static void MultiDrop(ProgramCode program, object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			for (var i = 0; i < (int)args[0]; i++)
 				program.Stack.Pop();
 		}
 		static void SGet(ProgramCode program, object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var cell = program.Stack.GetCells().ElementAt((int)args[0]);
 			program.Stack.PushValue(cell.Value);
 		}
 		static void SPut(ProgramCode program, object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var value = program.Stack.Pop();
 			program.Stack.GetCells().ElementAt((int)args[0])
 				.CopyFromSnapshot(value.CreateSnapshot());
@@ -179,7 +179,7 @@ namespace Simulator
 		static void SaveFunctionBlockVariableOutside(ProgramCode program, object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			program.Stack.Pop();
 			var variable = (BaseVariable)args[0];
 			if (variable.ValueSimulator is not VariableValueAsArray array
@@ -201,7 +201,7 @@ namespace Simulator
 		static void LoadFunctionBlockVariableOutside(ProgramCode program, object[] args)
 		{
 			if (args.Length != 2)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var functionBlockInstance = BitConverter.ToInt32(program.Stack.PopValue(), 0);
 			var variable = (BaseVariable)args[1];
 			if (variable.ValueSimulator is not VariableValueAsArray array)
@@ -229,7 +229,7 @@ namespace Simulator
 		public static void Load(ProgramCode program, params Object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var variable = (BaseVariable)args[0];
 			if (variable is not DeviceArrayVariable arrayVariable)
 			{
@@ -258,7 +258,7 @@ namespace Simulator
 		public static void Store(ProgramCode program, params Object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var variable = (BaseVariable)args[0];
 			if (variable.ValueSimulator is not VariableValueAsArray array
 				|| variable is not DeviceArrayVariable arrayVariable)
@@ -295,7 +295,7 @@ namespace Simulator
 		public static void RSave(ProgramCode program, params Object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var arr = (DeviceArrayVariable?)args[0] ??
 				throw new InvalidOperationException();
 			var newValue = VariableValueConverter.Instance.ConvertTo(
@@ -318,7 +318,7 @@ namespace Simulator
 		public static void RLoad(ProgramCode program, params Object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			var arr = (DeviceArrayVariable?)args[0] ??
 				throw new InvalidOperationException();
 			var index = BitConverter.ToInt32(program.Stack.PopValue(), 0);
@@ -331,7 +331,7 @@ namespace Simulator
 		public static void StackLoad(ProgramCode program, params Object[] args)
 		{
 			if (args.Length != 1)
-				throw new ArgumentException(Resources.String1);
+				throw new ArgumentException(Resources.InvalidArgumentCount);
 			if (args[0].GetType().IsArray)
 			{
 				var index = 0;
@@ -844,7 +844,7 @@ namespace Simulator
             var len = BitConverter.ToInt32(value1, 0);
             var index = BitConverter.ToInt32(value2, 0);
             if (index >= len)
-                throw new ArgumentException(Resources.String2);
+                throw new ArgumentException(Resources.IndexOutOfRange);
             var elements = new ArrayList();
             for (var i = 0; i < len; i++)
                 elements.Add(program.Stack.PopValue());

@@ -72,7 +72,7 @@ namespace Simulator.Tests
 		public void Selinc_IndexNotBelowCount_Throws()
 		{
 			var exception = Assert.Throws<ArgumentException>(() => new ProgramCode().Push(10, 20, 2, 2).Run(FB.SELINC));
-			Assert.Equal(Resources.String2, exception.Message);
+			Assert.Equal(Resources.IndexOutOfRange, exception.Message);
 		}
 	}
 }

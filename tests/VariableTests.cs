@@ -33,7 +33,7 @@ namespace Simulator.Tests
 		public void Load_WrongArgumentCount_Throws()
 		{
 			var exception = Assert.Throws<ArgumentException>(() => new ProgramCode().Run(FB.LOAD));
-			Assert.Equal(Resources.String1, exception.Message);
+			Assert.Equal(Resources.InvalidArgumentCount, exception.Message);
 		}
 
 		[Fact]
