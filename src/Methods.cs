@@ -857,14 +857,14 @@ namespace Simulator
 		/// </summary>
 		public static void RS(ProgramCode program, Object[] args)
         {
-            var initialIndex = (int)args[0];
-            var previousValues = program.Stack.PopValue();
-            var initialInt = program.Stack.PopValue();
-            var variables = program.Generator.Instances[initialIndex].GetVariables();
-            var initialBool = BitConverter.ToInt32(initialInt, 0) & 1;
+            var instanceIndex = (int)args[0];
+            var setValue = program.Stack.PopValue();
+            var resetValue = program.Stack.PopValue();
+            var variables = program.Generator.Instances[instanceIndex].GetVariables();
+            var resetInput = BitConverter.ToInt32(resetValue, 0) & 1;
             var outValue = Convert.ToInt32(variables[1].ValueSimulator);
-            var previousValues0 = BitConverter.ToInt32(previousValues, 0) & 1;
-            outValue = (initialBool ^ 1) & (previousValues0 | outValue);
+            var setInput = BitConverter.ToInt32(setValue, 0) & 1;
+            outValue = (resetInput ^ 1) & (setInput | outValue);
             variables[1].SetSimulationValue<Int32>(outValue);
 			program.PushStackValue(BitConverter.GetBytes(outValue), () => $"{FB.RS}");
 		}
@@ -874,14 +874,14 @@ namespace Simulator
 		/// </summary>
 		public static void SR(ProgramCode program, Object[] args)
         {
-            var initialIndex = (int)args[0];
-            var previousValues = program.Stack.PopValue();
-            var initialInt = program.Stack.PopValue();
-            var variables = program.Generator.Instances[initialIndex].GetVariables();
-            var initialBool = BitConverter.ToInt32(initialInt, 0) & 1;
+            var instanceIndex = (int)args[0];
+            var resetValue = program.Stack.PopValue();
+            var setValue = program.Stack.PopValue();
+            var variables = program.Generator.Instances[instanceIndex].GetVariables();
+            var setInput = BitConverter.ToInt32(setValue, 0) & 1;
             var outValue = Convert.ToInt32(variables[1].ValueSimulator);
-            var previousValues0 = BitConverter.ToInt32(previousValues, 0) & 1;
-            outValue = initialBool | (previousValues0 ^ 1) & outValue;
+            var resetInput = BitConverter.ToInt32(resetValue, 0) & 1;
+            outValue = setInput | (resetInput ^ 1) & outValue;
             variables[1].SetSimulationValue<Int32>(outValue);
 			program.PushStackValue(BitConverter.GetBytes(outValue), () => $"{FB.SR}");
 		}
@@ -891,18 +891,18 @@ namespace Simulator
 		/// </summary>
 		public static void Dtrig(ProgramCode program, Object[] args)
         {
-            var first = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var first2 = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var second = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var third = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var resetInput = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var clock = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var data = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var setInput = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var second2 = Convert.ToInt32(variables[0].ValueSimulator);
-            if (first != 0 || third != 0)
-                variables[1].SetSimulationValue<int>(first != 0 ? 0 : 1);
-            else if (first2 != 0 && second2 == 0)
-                variables[1].SetSimulationValue<int>(second);
+            var previousClock = Convert.ToInt32(variables[0].ValueSimulator);
+            if (resetInput != 0 || setInput != 0)
+                variables[1].SetSimulationValue<int>(resetInput != 0 ? 0 : 1);
+            else if (clock != 0 && previousClock == 0)
+                variables[1].SetSimulationValue<int>(data);
 
-            variables[0].SetSimulationValue<int>(first2);
+            variables[0].SetSimulationValue<int>(clock);
             var result = BitConverter.GetBytes((int)variables[1].ValueSimulator);
             program.PushStackValue(result, () => $"{FB.Dtrig}");
 		}
@@ -913,16 +913,15 @@ namespace Simulator
 		/// </summary>
 		public static void Rtrig(ProgramCode program, Object[] args)
         {
-            var stackInt = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var overValue = Convert.ToInt32(variables[0].ValueSimulator);
-            var result = stackInt != 0 
-				&& overValue == 0 
+            var previousInput = Convert.ToInt32(variables[0].ValueSimulator);
+            var result = input != 0 
+				&& previousInput == 0 
 				? 1 
 				: 0;
-            overValue = result;
-            variables[0].SetSimulationValue<int>(stackInt);
-            var resultBytes = BitConverter.GetBytes(overValue);
+            variables[0].SetSimulationValue<int>(input);
+            var resultBytes = BitConverter.GetBytes(result);
             program.PushStackValue(resultBytes, () => $"{FB.Rtrig}");
 		}
 
@@ -932,13 +931,12 @@ namespace Simulator
 		/// </summary>
 		public static void Ftrig(ProgramCode program, Object[] args)
         {
-            var stackInt = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var outValue = Convert.ToInt32(variables[0].ValueSimulator);
-            var result = stackInt != 0 || outValue == 0 ? 0 : 1;
-            outValue = result;
-            variables[0].SetSimulationValue<int>(stackInt);
-			var resultBytes = BitConverter.GetBytes(outValue);
+            var previousInput = Convert.ToInt32(variables[0].ValueSimulator);
+            var result = input != 0 || previousInput == 0 ? 0 : 1;
+            variables[0].SetSimulationValue<int>(input);
+			var resultBytes = BitConverter.GetBytes(result);
 			program.PushStackValue(resultBytes, () => $"{FB.Ftrig}");
 		}
 
@@ -948,21 +946,21 @@ namespace Simulator
 		/// </summary>
 		public static void Ctu(ProgramCode program, Object[] args)
         {
-            var boolean = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
             var result = 0;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var variable0Value = (ushort)Convert.ToUInt32(variables[0].ValueSimulator);
-            var variable1Value = Convert.ToByte(variables[1].ValueSimulator);
-            var variable2Value = Convert.ToUInt16(variables[2].ValueSimulator);
-            if (boolean != 0 && variable1Value == 0)
-                variable2Value++;
-            if (variable2Value >= variable0Value)
+            var preset = (ushort)Convert.ToUInt32(variables[0].ValueSimulator);
+            var previousInput = Convert.ToByte(variables[1].ValueSimulator);
+            var count = Convert.ToUInt16(variables[2].ValueSimulator);
+            if (input != 0 && previousInput == 0)
+                count++;
+            if (count >= preset)
             {
-                variable2Value = 0;
+                count = 0;
                 result = 1;
             }
-			variables[1].SetSimulationValue(boolean == 0 ? 0 : 1);
-            variables[2].SetSimulationValue(variable2Value);
+			variables[1].SetSimulationValue(input == 0 ? 0 : 1);
+            variables[2].SetSimulationValue(count);
             var resultBytes = BitConverter.GetBytes(result);
 			program.PushStackValue(resultBytes, () => $"{FB.CTU}");
 		}
@@ -972,24 +970,24 @@ namespace Simulator
 		/// </summary>
 		public static void Ctud(ProgramCode program, Object[] args)
         {
-            var initBool = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var resetBool = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var incDecBool = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var loadInput = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var downInput = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var upInput = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var overValue1 = Convert.ToByte(variables[0].ValueSimulator);
-            var overValue2 = Convert.ToByte(variables[1].ValueSimulator);
-            var resultValue = Convert.ToUInt16(variables[2].ValueSimulator);
+            var previousUp = Convert.ToByte(variables[0].ValueSimulator);
+            var previousDown = Convert.ToByte(variables[1].ValueSimulator);
+            var count = Convert.ToUInt16(variables[2].ValueSimulator);
             var initValue = (ushort)Convert.ToUInt32(variables[3].ValueSimulator);
-            if (initBool != 0)
-                resultValue = initValue;
-            else if (incDecBool != 0 && overValue1 == 0)
-                resultValue++;
-            else if (resetBool != 0 && overValue2 == 0)
-                resultValue--;
-            variables[0].SetSimulationValue<Int32>(incDecBool);
-            variables[1].SetSimulationValue<Int32>(resetBool);
-            variables[2].SetSimulationValue(resultValue);
-            var result = BitConverter.GetBytes(Convert.ToInt32(resultValue));
+            if (loadInput != 0)
+                count = initValue;
+            else if (upInput != 0 && previousUp == 0)
+                count++;
+            else if (downInput != 0 && previousDown == 0)
+                count--;
+            variables[0].SetSimulationValue<Int32>(upInput);
+            variables[1].SetSimulationValue<Int32>(downInput);
+            variables[2].SetSimulationValue(count);
+            var result = BitConverter.GetBytes(Convert.ToInt32(count));
 			program.PushStackValue(result, () => $"{FB.CTU}");
 		}
 
@@ -998,41 +996,41 @@ namespace Simulator
 		/// </summary>
 		public static void TP(ProgramCode program, Object[] args)
         {
-            var previousValues0 = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var valueAsUint = (CallbackValue<uint>)args[2];
-            valueAsUint.Argument = 0;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var elapsed = (CallbackValue<uint>)args[2];
+            elapsed.Argument = 0;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var variables3Value = Convert.ToInt32(variables[1].ValueSimulator);
-            var variables4Value = Convert.ToByte(variables[3].ValueSimulator);
-            var variables2Value = Convert.ToUInt32(variables[2].ValueSimulator);
-            var variables1Value = Convert.ToUInt32(variables[0].ValueSimulator);
-            if (variables3Value != 0)
+            var running = Convert.ToInt32(variables[1].ValueSimulator);
+            var finished = Convert.ToByte(variables[3].ValueSimulator);
+            var startTime = Convert.ToUInt32(variables[2].ValueSimulator);
+            var length = Convert.ToUInt32(variables[0].ValueSimulator);
+            if (running != 0)
             {
-                var var2Int = (uint)args[1] - variables2Value;
-                if (var2Int >= variables1Value)
+                var ticks = (uint)args[1] - startTime;
+                if (ticks >= length)
                 {
-                    variables3Value = 0;
-                    variables4Value = previousValues0 == 0 
+                    running = 0;
+                    finished = input == 0 
 						? (byte)0 
 						: (byte)1;
                 }
-                valueAsUint.Argument = Math.Min(var2Int, variables1Value);
+                elapsed.Argument = Math.Min(ticks, length);
             }
-            else if (previousValues0 == 0 && variables3Value == 0)
-                variables4Value = 0;
-            else if (previousValues0 != 0 && variables3Value == 0
-				&& variables4Value == 0)
+            else if (input == 0 && running == 0)
+                finished = 0;
+            else if (input != 0 && running == 0
+				&& finished == 0)
             {
-                variables2Value = (uint)args[1];
-                variables3Value = 1;
-                (args[3] as Action<uint>)?.Invoke(variables1Value);
+                startTime = (uint)args[1];
+                running = 1;
+                (args[3] as Action<uint>)?.Invoke(length);
             }
-            if (variables4Value != 0)
-                valueAsUint.Argument = variables1Value;
-            variables[3].SetSimulationValue<Byte>(variables4Value);
-            variables[1].SetSimulationValue<Int32>(variables3Value);
-            variables[2].SetSimulationValue<UInt32>(variables2Value);
-            var result = BitConverter.GetBytes(variables3Value);
+            if (finished != 0)
+                elapsed.Argument = length;
+            variables[3].SetSimulationValue<Byte>(finished);
+            variables[1].SetSimulationValue<Int32>(running);
+            variables[2].SetSimulationValue<UInt32>(startTime);
+            var result = BitConverter.GetBytes(running);
 			program.PushStackValue(result, () => $"{FB.TP}");
 		}
 
@@ -1111,32 +1109,32 @@ namespace Simulator
 		/// </summary>
 		public static void Tof(ProgramCode program, Object[] args)
         {
-            var stackBool = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var valueAsUInt = (CallbackValue<uint>)args[2];
-            valueAsUInt.Argument = 0;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var elapsed = (CallbackValue<uint>)args[2];
+            elapsed.Argument = 0;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var variables2Int = 1;
-            var variables1Value = Convert.ToByte(variables[1].ValueSimulator);
-            var variables0Value = Convert.ToUInt32(variables[0].ValueSimulator);
+            var output = 1;
+            var previousInput = Convert.ToByte(variables[1].ValueSimulator);
+            var length = Convert.ToUInt32(variables[0].ValueSimulator);
             if (first_run)
-                variables[2].SetSimulationValue((uint)args[1] - variables0Value);
-            if (stackBool == 0 && variables1Value != 0)
+                variables[2].SetSimulationValue((uint)args[1] - length);
+            if (input == 0 && previousInput != 0)
             {
                 variables[2].SetSimulationValue((uint)args[1]);
-                (args[3] as Action<uint>)?.Invoke(variables0Value);
+                (args[3] as Action<uint>)?.Invoke(length);
             }
-            if (stackBool == 0)
+            if (input == 0)
             {
-                var valueAsUInt0 = (uint)args[1] - Convert.ToUInt32(variables[2].ValueSimulator);
-                if (valueAsUInt0 >= variables0Value)
+                var ticks = (uint)args[1] - Convert.ToUInt32(variables[2].ValueSimulator);
+                if (ticks >= length)
                 {
                     variables[2].SetSimulationValue((uint)args[1] - TimerWorked);
-                    variables2Int = 0;
+                    output = 0;
                 }
-                valueAsUInt.Argument = variables2Int != 0 ? valueAsUInt0 : variables0Value;
+                elapsed.Argument = output != 0 ? ticks : length;
             }
-            variables[1].SetSimulationValue<Int32>(stackBool);
-            var result = BitConverter.GetBytes(variables2Int);
+            variables[1].SetSimulationValue<Int32>(input);
+            var result = BitConverter.GetBytes(output);
 			program.PushStackValue(result, () => $"{FB.TP}");
 		}
 
@@ -1146,32 +1144,32 @@ namespace Simulator
 		/// </summary>
 		public static void Ton(ProgramCode program, Object[] args)
         {
-            var boolStack = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
-            var in1 = (CallbackValue<uint>)args[2];
-            in1.Argument = 0;
+            var input = BitConverter.ToInt32(program.Stack.PopValue(), 0) & 1;
+            var elapsed = (CallbackValue<uint>)args[2];
+            elapsed.Argument = 0;
             var variables = program.Generator.Instances[(int)args[0]].GetVariables();
-            var outValueInt = 0;
-            var in_1_0 = Convert.ToByte(variables[1].ValueSimulator);
+            var output = 0;
+            var previousInput = Convert.ToByte(variables[1].ValueSimulator);
             var length = Convert.ToUInt32(variables[0].ValueSimulator);
-            if (boolStack != 0 && in_1_0 == 0)
+            if (input != 0 && previousInput == 0)
             {
 				variables[2].SetSimulationValue((uint)args[1]);
                 (args[3] as Action<uint>)?.Invoke(length);
             }
-            if (boolStack != 0)
+            if (input != 0)
             {
                 var ticks = (uint)args[1] - Convert.ToUInt32(variables[2].ValueSimulator);
                 if (ticks >= length)
                 {
                     variables[2].SetSimulationValue((uint)args[1] - TimerWorked);
-                    outValueInt = 1;
+                    output = 1;
                 }
-                in1.Argument = outValueInt == 0
+                elapsed.Argument = output == 0
 					? ticks
 					: length;
             }
-            variables[1].SetSimulationValue<Int32>(boolStack);
-            var result =BitConverter.GetBytes(outValueInt);
+            variables[1].SetSimulationValue<Int32>(input);
+            var result =BitConverter.GetBytes(output);
 			program.PushStackValue(result, () => $"{FB.TP}");
 		}
 
