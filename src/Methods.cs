@@ -679,7 +679,7 @@ namespace Simulator
 		/// </summary>
 		public static void SaveCs(ProgramCode program, params Object[] args)
 		{
-			var errorMarkersSize = program.Stack.PopValue()
+			var tolerance = program.Stack.PopValue()
 				?? throw new InvalidOperationException();
 			program.Stack.PopValue();
 			var data = program.Stack.PopValue()
@@ -689,7 +689,7 @@ namespace Simulator
 			if (variable.Template.ValueType == VariableType.Real
 				&& !(Math.Abs(BitConverter.ToSingle(data, 0)
 				- (float)VariableValueConverter.Instance.ConvertTo(variable.ValueSimulator, VariableType.Real))
-				> BitConverter.ToSingle(errorMarkersSize, 0)))
+				> BitConverter.ToSingle(tolerance, 0)))
 			{
 				program.PushStackValue(NullBytes);
 				return;
@@ -720,11 +720,11 @@ namespace Simulator
 		/// </summary>
 		public static void Putbit(ProgramCode program, Object[] args)
         {
-            var bitNum = program.Stack.PopValue();
-            var value = program.Stack.PopValue();
+            var bitValue = program.Stack.PopValue();
+            var bitNumber = program.Stack.PopValue();
             var value2 = program.Stack.PopValue();
-            var shiftArg4 = Convert.ToByte(BitConverter.ToUInt32(value, 0) & 255);
-            var boolean = BitConverter.ToInt32(bitNum, 0) & 1; // 0 or 1
+            var shiftArg4 = Convert.ToByte(BitConverter.ToUInt32(bitNumber, 0) & 255);
+            var boolean = BitConverter.ToInt32(bitValue, 0) & 1; // 0 or 1
             var arg4 = BitConverter.ToInt32(value2, 0);
             if (boolean != 0)
                 arg4 |= 1 << shiftArg4;
@@ -1178,9 +1178,9 @@ namespace Simulator
 		/// </summary>
 		public static void WriteToFB(ProgramCode program, Object[] args)
         {
-            var debugInstanse = (FunctionalBlockInstance)args[0];
+            var instance = (FunctionalBlockInstance)args[0];
             var stackValue = program.Stack.PopValue();
-            var variable = debugInstanse.GetVariables()[(int)args[1]];
+            var variable = instance.GetVariables()[(int)args[1]];
             variable.IsSettingOutside = true;
             if (variable.Template.ValueType == VariableType.Real)
             {
@@ -1195,8 +1195,8 @@ namespace Simulator
 		/// </summary>
 		public static void ReadFromFb(ProgramCode program, Object[] args)
         {
-            var debugInstanse = (FunctionalBlockInstance)args[0];
-            var variablesValue = debugInstanse.GetVariables()[(int)args[1]];
+            var instance = (FunctionalBlockInstance)args[0];
+            var variablesValue = instance.GetVariables()[(int)args[1]];
             var result = variablesValue.Template.ValueType == VariableType.Real
                 ? BitConverter.GetBytes(Convert.ToSingle(variablesValue.ValueSimulator))
                 : BitConverter.GetBytes(Convert.ToUInt32(variablesValue.ValueSimulator));
@@ -1239,7 +1239,7 @@ namespace Simulator
 		private unsafe static void Pid(ProgramCode program, Object[] args)
 		{
 			var stack = program.Stack;
-			var errorMarkersSize = stack.PopValue();
+			var setPoint = stack.PopValue();
 			var stackValue0 = stack.PopValue();
 			var stackValue1 = stack.PopValue();
 			var enableParams = (bool)args[1];
@@ -1299,7 +1299,7 @@ namespace Simulator
 					hold,
 					ptrs,
 					BitConverter.ToSingle(stackValue0, 0),
-					BitConverter.ToSingle(errorMarkersSize, 0),
+					BitConverter.ToSingle(setPoint, 0),
 					stackValue1[0],
 					Convert.ToByte(!first_run),
 					(uint)args[3]);
@@ -1329,7 +1329,7 @@ namespace Simulator
 		private unsafe static void PidReg(ProgramCode program, Object[] args)
 		{
 			var stack = program.Stack;
-			var errorMarkersSize = stack.PopValue();
+			var setPoint = stack.PopValue();
 			var stackValue0 = stack.PopValue();
 			var stackValue1 = stack.PopValue();
 			var enableParams = (bool)args[1];
@@ -1448,7 +1448,7 @@ namespace Simulator
 					hold,
 					ptrs,
 					BitConverter.ToSingle(stackValue0, 0),
-					BitConverter.ToSingle(errorMarkersSize, 0),
+					BitConverter.ToSingle(setPoint, 0),
 					stackValue1[0],
 					Convert.ToByte(!first_run),
 					(uint)args[3]);
