@@ -31,7 +31,7 @@ namespace Simulator
 		public static Dictionary<FB, FunctionalBlock> Blocks => methods;
 		static Dictionary<FB, FunctionalBlock> methods = Initialize();
 		static Dictionary<FB, FunctionalBlock> Initialize() =>
-			methods = new Dictionary<FB, FunctionalBlock>()
+			new Dictionary<FB, FunctionalBlock>()
 			{
 				{FB.LOAD, Load },
 				{FB.STORE, Store},
@@ -492,7 +492,7 @@ namespace Simulator
             var dividend = program.Stack.PopValue();
             var divisorUint = BitConverter.ToUInt32(divisor, 0);
             var dividendUint = BitConverter.ToUInt32(dividend, 0);
-            var result = (uint)(divisorUint != 0 ? dividendUint / divisorUint : 0);
+            var result = divisorUint != 0 ? dividendUint / divisorUint : 0;
             var bytes = BitConverter.GetBytes(result);
             program.PushStackValue(bytes, () => $"{FB.DIVI}");
 		}
@@ -649,7 +649,7 @@ namespace Simulator
 		/// </summary>
 		public static void Dup(ProgramCode program, params Object[] args)
         {
-            var value = (StackCell)program.Stack.Peek()!;
+            var value = program.Stack.Peek()!;
             program.Stack.PushCell(value);
         }
 
